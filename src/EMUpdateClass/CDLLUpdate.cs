@@ -66,6 +66,13 @@ namespace EMUpdateClass
                 sCurrentDllVersion = "1.0.0.0";
             }
         }
+        // init with the installed version handed in, as the program update does
+        public void Init(string sAppManufacturer, string sAppName, string sAppUpdateIniUrl, string sAppUpdateIniID, string sAppCurrentVersion)
+        {
+            Init(sAppManufacturer, sAppName, sAppUpdateIniUrl, sAppUpdateIniID);
+            sCurrentDllVersion = sAppCurrentVersion;
+        }
+
         // Check-Update
         // in: void, out: bool
         public bool UpdateCheck()

@@ -77,7 +77,11 @@ namespace FentaRen
                 SingleInstanceCallback);
 
             // if not the firstInstance then exit
-            if (!isFirstInstance) return;
+            if (!isFirstInstance)
+            {
+                Shutdown();
+                return;
+            }
             
             TranslationManager.Instance.TranslationProvider = new XMLTranslationProvider("Resources", System.Reflection.Assembly.GetExecutingAssembly());
             base.OnStartup(e);

@@ -25,7 +25,7 @@ namespace FentaRen
         string m_sUpdateFilePath = "";
 
 
-        const string c_sUpdateIniUrl = "http://www.update-server.example/software/update.ini";
+        internal const string c_sUpdateIniUrl = "http://www.update-server.example/software/update.ini";
         const string c_sUpdateId     = "videoconverter_2";
 
         public ucUpdater()
@@ -59,13 +59,13 @@ namespace FentaRen
         private WebClient m_webClient;
         public bool checkForUpdates()
         {
-            EMUpdateClass.CEMUpdate checkUpdate = new EMUpdateClass.CEMUpdate();
+            EMUpdateClass.CDLLUpdate checkUpdate = new EMUpdateClass.CDLLUpdate();
             checkUpdate.Init(m_sCompanyName, m_sProductName, c_sUpdateIniUrl, c_sUpdateId, m_sThisVersion);
 
             bool bUpdateCheck = checkUpdate.UpdateCheck();
             if (bUpdateCheck)
             {
-                m_sLatestVersion = checkUpdate.ServerVersion;
+                m_sLatestVersion = checkUpdate.ServerDllVersion;
                 txtBlock_LatestVersion.Text = m_sLatestVersion;
 
                 m_sUrlNewVersion = checkUpdate.sUpdateUrl;

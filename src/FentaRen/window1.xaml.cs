@@ -21,7 +21,6 @@ using Cygnicon.CyUtil.Win32;
 using Ralbevel.ApplicationUtils;
 using Ralbevel.Exceptions;
 using Ralbevel.Localization;
-using Ralbevel.Logging;
 using VideoSites;
 using System.Windows.Threading;
 using System.Windows.Media.Animation;
@@ -334,7 +333,7 @@ namespace FentaRen
         {
             InitializeComponent();
 
-            this.DataContext = new MainWindowViewModel();
+            this.DataContext = new LanguageViewModel();
 
             backgroundBrushes = new SolidColorBrush[15];
             backColors = new System.Windows.Media.Color[] {System.Windows.Media.Colors.Red,
@@ -567,10 +566,23 @@ namespace FentaRen
             PreviousWindowState = WindowState;
         }
 
+        // Paths already handed to the converter: OnActivated passes the same command line at
+        // every activation.
+        private List<string> m_lstAppendedArgs = new List<string>();
+
         public void ApendArgs(string[] args)
         {
             if (args == null)
                 return;
+
+            // The first argument is the program path itself.
+            for (int i = 1; i < args.Length; i++)
+            {
+                if (!File.Exists(args[i]) || m_lstAppendedArgs.Contains(args[i]))
+                    continue;
+                m_lstAppendedArgs.Add(args[i]);
+                sEVideoConverter.loadFileAndAddToList(args[i]);
+            }
         }
 
         public bool Activate(bool restoreIfMinimized)
