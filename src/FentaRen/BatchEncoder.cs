@@ -299,6 +299,45 @@ namespace FentaRen
         #endregion 
 
         #region ComponentInit.cs Funktionen
+        //! Create the licensed converter engine and subscribe to its events
+        private void InitializeBatchEncoder()
+        {
+            string sLicKey = null;
+            string sSeed = null;
+            string sKey = null;
+            IClassFactory2 oFactory = null;
+
+            oFactory = CoGetClassObject(typeof(HDX4MediaConverter2.CHDX4MediaConverterImplClass).GUID,
+                CLSCTX.CLSCTX_INPROC_SERVER, IntPtr.Zero, typeof(IClassFactory2).GUID) as IClassFactory2;
+            sLicKey = oFactory.RequestLicKey(0);
+
+            sSeed = "{LICENSE-SEED-PLACEHOLDER}";
+            sKey = LicenseKey.Build(sSeed, sLicKey);
+
+            oBatchEncoder = oFactory.CreateInstanceLic(null, null,
+                typeof(HDX4MediaConverter2.CHDX4MediaConverterImpl).GUID, sKey) as HDX4MediaConverter2.CHDX4MediaConverterImpl;
+
+            oBatchEncoder.OnStart += new HDX4MediaConverter2.OnStartEventHandler(OnBatchEncoderStart);
+            oBatchEncoder.OnError += new HDX4MediaConverter2.OnErrorEventHandler(OnBatchEncoderError);
+            oBatchEncoder.OnProgress += new HDX4MediaConverter2.OnProgressEventHandler(OnBatchEncoderProgress);
+            oBatchEncoder.OnStop += new HDX4MediaConverter2.OnStopEventHandler(OnBatchEncoderStop);
+        }
+
+        // The engine raises its events on its own thread, so progress and stop reach the control
+        // through its dispatcher. converterWindow is set by the Add methods, before Run.
+        private void OnBatchEncoderProgress(int lJobsProgress, int lJobProgress, int lSegmentProgress, int lJobNumber, int lJobsCount,
+                                            long llDestFileSize, long llFullDestSize, string bstrcDestFileName, string bstrSourceFileName,
+                                            int bIsMediaFile, int bIsDVD, int lPassIndex, int lTotalPassNumber)
+        {
+            // lJobProgress: progress of the current job in percent
+            converterWindow.Dispatcher.BeginInvoke(new Action<int, string>(converterWindow.OnConvertProgress), lJobProgress, bstrcDestFileName);
+        }
+
+        private void OnBatchEncoderStop(int hrCode)
+        {
+            converterWindow.Dispatcher.BeginInvoke(new Action(converterWindow.OnConvertStop));
+        }
+
         [Flags]
         private enum CLSCTX : uint
         {

@@ -159,7 +159,6 @@ namespace FentaRen
             string sLicKey = null;
             string sSeed = null;
             string sKey = null;
-            int i, j;
             IClassFactory2 oFactory = null;
 
             // A zero IntPtr passes no server info, as expected for an in-process server. If the
@@ -170,24 +169,8 @@ namespace FentaRen
                     typeof (IClassFactory2).GUID) as IClassFactory2;
             sLicKey = oFactory.RequestLicKey(0);
 
-            // The final key interleaves this seed with the key from RequestLicKey, one character
-            // each, reusing the licence key from its start when it runs out. For example, seed
-            // "abc" with licence key "XY" gives "aXbYcX". The result is always twice the seed
-            // length. An empty licence key makes Substring throw.
             sSeed = "{LICENSE-SEED-PLACEHOLDER}";
-            i = sSeed.Length;
-            j = sLicKey.Length;
-            sKey = "";
-            int iCount = 0;
-            for (int k = 0; k < i; k++)
-            {
-                sKey += sSeed.Substring(k, 1);
-                if (iCount >= j)
-                    iCount = 0;
-
-                sKey += sLicKey.Substring(iCount, 1);
-                iCount++;
-            }
+            sKey = LicenseKey.Build(sSeed, sLicKey);
 
             this.oMediaReveal =
                 oFactory.CreateInstanceLic(null, null,

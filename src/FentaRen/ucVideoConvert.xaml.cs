@@ -9,8 +9,8 @@ using System.Windows.Input;
 using System.Xml;
 using System.Xml.Linq;
 using FentaRen;
-using VideoFileListData;
-using VideoDVDListData;
+using FentaRen.VideoFileListData;
+using FentaRen.VideoDVDListData;
 using Ralbevel.Localization;
 using System.Windows.Threading;
 using System.Windows.Media.Effects;
@@ -42,6 +42,10 @@ namespace FentaRen
         public ucVideoConvert()
         {
             InitializeComponent();
+
+            // Every add, move and delete casts ItemsSource to its ObservableCollection.
+            listViewVideoFiles.ItemsSource = new ObservableCollection<VideoFileListItem>();
+            listViewVideoDVD.ItemsSource = new ObservableCollection<VideoDVDListItem>();
 
             // create a new encoder
             cEncoder = new BatchEncoder();

@@ -134,6 +134,36 @@ namespace HDX4MediaConverter
         }
 
         //---------------------------------------------------------------------
+        // InitializeHDX4MediaConverter()
+        //---------------------------------------------------------------------
+        /// <summary>
+        /// Creates the licensed converter engine through IClassFactory2.CreateInstanceLic, with
+        /// the key built as in FentaRen.MediaReveal, and routes its events to the handlers below.
+        /// </summary>
+        private void InitializeHDX4MediaConverter()
+        {
+            string sLicKey = null;
+            string sSeed = null;
+            string sKey = null;
+            IClassFactory2 oFactory = null;
+
+            oFactory = CoGetClassObject(typeof(HDX4MediaConverter2.CHDX4MediaConverterImplClass).GUID,
+                CLSCTX.CLSCTX_INPROC_SERVER, IntPtr.Zero, typeof(IClassFactory2).GUID) as IClassFactory2;
+            sLicKey = oFactory.RequestLicKey(0);
+
+            sSeed = "{LICENSE-SEED-PLACEHOLDER}";
+            sKey = FentaRen.LicenseKey.Build(sSeed, sLicKey);
+
+            oHDX4MediaConverter = oFactory.CreateInstanceLic(null, null,
+                typeof(HDX4MediaConverter2.CHDX4MediaConverterImpl).GUID, sKey) as HDX4MediaConverter2.CHDX4MediaConverterImpl;
+
+            oHDX4MediaConverter.OnStart += new HDX4MediaConverter2.OnStartEventHandler(OnHDX4MediaConverterStart);
+            oHDX4MediaConverter.OnStop += new HDX4MediaConverter2.OnStopEventHandler(OnHDX4MediaConverterStop);
+            oHDX4MediaConverter.OnProgress += new HDX4MediaConverter2.OnProgressEventHandler(OnHDX4MediaConverterProgress);
+            oHDX4MediaConverter.OnError += new HDX4MediaConverter2.OnErrorEventHandler(OnHDX4MediaConverterError);
+        }
+
+        //---------------------------------------------------------------------
         // AddVideoFile()
         //---------------------------------------------------------------------
         public void AddVideoFile(string inputfile, string filename, string outputpath, string fileextension, string profilestring,
@@ -1158,7 +1188,7 @@ namespace HDX4MediaConverter
 
            
             if (OnMediaConverterStartEvent != null)
-                OnMediaConverterStartEvent(this, null);
+                OnMediaConverterStartEvent(this, args);
         }
 
         private void OnHDX4MediaConverterStop(int hrCode)
