@@ -33,6 +33,7 @@ namespace FentaRen
 
             m_TimeTimer.Interval = TimeSpan.FromMilliseconds(250);
             m_TimeTimer.Tick += new EventHandler(m_TimeTimer_Tick);
+            IsVisibleChanged += new DependencyPropertyChangedEventHandler(controlMiniPlayer_IsVisibleChanged);
         }
 
         //! Open a file, shown paused at its start
@@ -130,6 +131,17 @@ namespace FentaRen
                 mediaPlayer.Play();
                 m_bPlaying = true;
                 btnPlayerPlay.Content = "Pause";
+            }
+        }
+
+        // A player that is hidden (the cut panel closed, the converter view left) pauses.
+        private void controlMiniPlayer_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (!IsVisible && m_bPlaying)
+            {
+                mediaPlayer.Pause();
+                m_bPlaying = false;
+                btnPlayerPlay.Content = "Play";
             }
         }
 

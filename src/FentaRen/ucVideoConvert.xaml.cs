@@ -1454,6 +1454,8 @@ namespace FentaRen
         // this does the real work
         private void ConvertFileList()
         {
+            SaveAudioProfile();
+
             // find next file to convert
             bool bFound = false;
             // Stops at the first checked item at or after iCurConvertIndex, or once the index runs
