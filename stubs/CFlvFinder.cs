@@ -111,9 +111,10 @@ namespace VideoSites
                 sFLVVideoUrl = uriVideo.AbsoluteUri;
                 m_sFileExtension = sExtension;
 
-                // The page title names the video; a page without one gives the link's file name.
+                // The page title names the video, its runs of white space made one space as a
+                // browser shows it; a page without one gives the link's file name.
                 Match title = s_regexTitle.Match(sPage);
-                sFLVVideoTitle = title.Success ? WebUtility.HtmlDecode(title.Groups[1].Value).Trim() : String.Empty;
+                sFLVVideoTitle = title.Success ? Regex.Replace(WebUtility.HtmlDecode(title.Groups[1].Value), @"\s+", " ").Trim() : String.Empty;
                 if (sFLVVideoTitle.Length == 0)
                     sFLVVideoTitle = Path.GetFileNameWithoutExtension(uriVideo.AbsolutePath);
                 return true;

@@ -1,12 +1,14 @@
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Net;
 
 namespace SuperEasy
 {
     /// <summary>
-    /// Checks the update ini for a newer video-sites DLL and downloads it over the installed one.
-    /// RaiseUpdatedEvent is raised on the calling thread, and only after a successful download.
+    /// Checks the update ini for a newer video-sites DLL and downloads it beside the installed one,
+    /// which it replaces only once the download is complete. RaiseUpdatedEvent is raised on the
+    /// calling thread, and only after a successful download.
     /// </summary>
     public class CVideoSitesFinder
     {
@@ -25,13 +27,18 @@ namespace SuperEasy
 
             // the same file whose version CDLLUpdate.Init reads
             string sDllPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\" + sCompanyName + "\\" + sProductName + "\\HDX4VideoSites.dll";
+            string sDownloadPath = sDllPath + ".download";
             try
             {
                 WebClient webClient = new WebClient();
-                webClient.DownloadFile(dllUpdate.sUpdateUrl, sDllPath);
+                webClient.DownloadFile(dllUpdate.sUpdateUrl, sDownloadPath);
+                File.Copy(sDownloadPath, sDllPath, true);
+                File.Delete(sDownloadPath);
             }
             catch
             {
+                // the installed DLL stays as it was
+                File.Delete(sDownloadPath);
                 return;
             }
 

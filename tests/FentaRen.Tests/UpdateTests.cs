@@ -6,13 +6,15 @@ using System.Text;
 using System.Threading;
 using EMUpdateClass;
 using FentaRen;
+using SuperEasy;
 using Xunit;
 
 namespace FentaRen.Tests
 {
     /// <summary>
     /// Serves each request on 127.0.0.1 with the text the test's responder returns; the
-    /// responder may set headers on the response.
+    /// responder may set headers and the status on the response. Requests for any host are
+    /// served, so the server can stand in as the proxy too.
     /// </summary>
     internal class LoopbackServer : IDisposable
     {
@@ -21,8 +23,9 @@ namespace FentaRen.Tests
 
         public LoopbackServer(Func<HttpListenerRequest, HttpListenerResponse, string> responder)
         {
-            sBaseUrl = "http://127.0.0.1:" + FreePort() + "/";
-            m_listener.Prefixes.Add(sBaseUrl);
+            int iPort = FreePort();
+            sBaseUrl = "http://127.0.0.1:" + iPort + "/";
+            m_listener.Prefixes.Add("http://*:" + iPort + "/");
             m_listener.Start();
             Thread thread = new Thread(() =>
             {
@@ -121,6 +124,55 @@ namespace FentaRen.Tests
 
             Assert.False(bResult);
             Assert.False(checkUpdate.bNewVersionFound);
+        }
+
+        // The video-sites DLL update as the download view runs it, its update server reached
+        // through a loopback proxy: a failed download keeps the installed DLL, a newer one
+        // replaces it.
+        [Fact]
+        public void VideoSitesDllIsReplacedOnlyByACompleteDownload()
+        {
+            const string c_sDllCompany = "FentaRen Tests VideoSites";
+            string sCompanyPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), c_sDllCompany);
+            string sDllPath = Path.Combine(sCompanyPath, c_sProduct, "HDX4VideoSites.dll");
+            bool bDllServed = false;
+            IWebProxy oldProxy = WebRequest.DefaultWebProxy;
+            using (LoopbackServer server = new LoopbackServer((request, response) =>
+            {
+                if (request.Url.AbsolutePath.EndsWith(".ini"))
+                    return "videosites_dll;2.0.0.0;http://www.update-server.example/HDX4VideoSites.dll;\r\n";
+                if (!bDllServed)
+                    response.StatusCode = 404;
+                return "new video-sites DLL";
+            }))
+            {
+                try
+                {
+                    WebRequest.DefaultWebProxy = new WebProxy(server.sBaseUrl);
+                    // an installed DLL of version 1.0.0.0
+                    Directory.CreateDirectory(Path.GetDirectoryName(sDllPath));
+                    File.Copy(typeof(VideoSites.CFlvFinder).Assembly.Location, sDllPath);
+                    byte[] installedDll = File.ReadAllBytes(sDllPath);
+                    CVideoSitesFinder finder = new CVideoSitesFinder();
+                    int iUpdated = 0;
+                    finder.RaiseUpdatedEvent += (sender, args) => iUpdated++;
+
+                    finder.CheckVideoSitesDLL(c_sDllCompany, c_sProduct);
+                    Assert.Equal(installedDll, File.ReadAllBytes(sDllPath));
+                    Assert.Equal(0, iUpdated);
+
+                    bDllServed = true;
+                    finder.CheckVideoSitesDLL(c_sDllCompany, c_sProduct);
+                    Assert.Equal("new video-sites DLL", File.ReadAllText(sDllPath));
+                    Assert.Equal(1, iUpdated);
+                }
+                finally
+                {
+                    WebRequest.DefaultWebProxy = oldProxy;
+                    if (Directory.Exists(sCompanyPath))
+                        Directory.Delete(sCompanyPath, true);
+                }
+            }
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace Ralbevel.Localization
 
         /// <summary>
         /// Setting a provider makes its language that matches the UI culture the current
-        /// language, else its first one.
+        /// language, else en-US when it has that, else its first one.
         /// </summary>
         public ITranslationProvider TranslationProvider
         {
@@ -41,7 +41,8 @@ namespace Ralbevel.Localization
                 if (m_translationProvider != null && m_translationProvider.Languages.Count > 0)
                 {
                     CultureInfo uiCulture = Thread.CurrentThread.CurrentUICulture;
-                    CultureInfo language = m_translationProvider.Languages.FirstOrDefault(c => c.Name == uiCulture.Name);
+                    CultureInfo language = m_translationProvider.Languages.FirstOrDefault(c => c.Name == uiCulture.Name)
+                        ?? m_translationProvider.Languages.FirstOrDefault(c => c.Name == "en-US");
                     CurrentLanguage = language ?? m_translationProvider.Languages[0];
                 }
             }
