@@ -146,6 +146,9 @@ namespace EMUpdateClass
                             string sUrl = sList;
                             sUrl = sUrl.Remove(0, sUrl.IndexOf(";") + 1);
                             sUrl = sUrl.Remove(sUrl.IndexOf(";"));
+                            // the update is fetched over https, whatever scheme the ini lists
+                            if (sUrl.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
+                                sUrl = "https://" + sUrl.Substring("http://".Length);
                             sUpdateUrl = sUrl;
                         }
                     } // Check if newer version

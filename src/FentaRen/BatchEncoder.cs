@@ -74,10 +74,11 @@ namespace FentaRen
                 cutInPointInSec = cutstart;
                 cutOutPointInSec = cutstop;
             }
-            // iTunes exit bug constraint: to satisfy iTunes limitations on .m4r output file encoding length
+            // iTunes exit bug constraint: to satisfy iTunes limitations on .m4r output file encoding length;
+            // with no cut range (out point -1) the first 30 seconds are taken
             if (fileextension.Contains("m4r"))
             {
-                if (cutOutPointInSec - 30.0 > cutInPointInSec)
+                if (cutOutPointInSec < 0.0 || cutOutPointInSec - 30.0 > cutInPointInSec)
                 {
                     cutOutPointInSec = cutInPointInSec + 30.0;
                 }
@@ -148,10 +149,11 @@ namespace FentaRen
                 cutInPointInSec = cutstart;
                 cutOutPointInSec = cutstop;
             }
-            // iTunes exit bug constraint: to satisfy iTunes limitations on .m4r output file encoding length
+            // iTunes exit bug constraint: to satisfy iTunes limitations on .m4r output file encoding length;
+            // with no cut range (out point -1) the first 30 seconds are taken
             if (fileextension.Contains("m4r"))
             {
-                if (cutOutPointInSec - 30.0 > cutInPointInSec)
+                if (cutOutPointInSec < 0.0 || cutOutPointInSec - 30.0 > cutInPointInSec)
                 {
                     cutOutPointInSec = cutInPointInSec + 30.0;
                 }
@@ -270,6 +272,9 @@ namespace FentaRen
             }
             catch
             {
+                // a run that fails to start is an error, and the control still sees it stop
+                bErrorConvert = true;
+                OnBatchEncoderStop(0);
             }
         }
 

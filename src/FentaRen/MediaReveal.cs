@@ -193,6 +193,8 @@ namespace FentaRen
             }
             catch
             {
+                // the status would be that of the media opened before
+                return false;
             }
 
             EMR_DRM_STATUS drmStatus = EMR_DRM_STATUS.EMD_0UNPROTECTED;
@@ -258,7 +260,8 @@ namespace FentaRen
         /// <summary>
         /// Fills every public field from one file. Only title 0, its first video stream and its
         /// first audio stream are examined. Each query is wrapped separately, so one failing value
-        /// leaves the other fields filled.
+        /// leaves the other fields filled. A file that cannot be opened leaves every field null or
+        /// 0.
         /// </summary>
         public void AnalyzeFile(string inputfile)
         {
@@ -295,6 +298,9 @@ namespace FentaRen
             }
             catch
             {
+                // Nothing is reported for a file that cannot be opened: the queries below would
+                // read the media opened before.
+                return;
             }
 
             EMR_DRM_STATUS drmStatus = EMR_DRM_STATUS.EMD_0UNPROTECTED;
@@ -667,8 +673,8 @@ namespace FentaRen
         /// <summary>
         /// Reads one audio CD track as chapter track (zero-based) of title 0. ResetAll is not
         /// called, so fields not assigned here keep their values from earlier calls. Unlike the
-        /// other queries, the streams and chapter lookups are not wrapped, so their failures
-        /// propagate to the caller.
+        /// other queries, a failure to open and the streams and chapter lookups propagate to the
+        /// caller.
         /// </summary>
         public void AnalyzeCD(string inputpath, int track)
         {
@@ -681,6 +687,8 @@ namespace FentaRen
             }
             catch
             {
+                // fails like the lookups below, rather than reading the media opened before
+                throw;
             }
 
             IMediaRevealStreamsInfo streamInfo;

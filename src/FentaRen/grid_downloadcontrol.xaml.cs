@@ -198,9 +198,9 @@ namespace FentaRen
             progBar_DownloadProgress.IsIndeterminate = true;
            
 
-            // thread call
+            // thread call; the URL is read here, on the text box's own thread
             if (!bgWorkerLinkParser.IsBusy)
-                bgWorkerLinkParser.RunWorkerAsync();
+                bgWorkerLinkParser.RunWorkerAsync(txtBox_DownloadUrl.Text);
         }
 
 
@@ -209,15 +209,10 @@ namespace FentaRen
         //***************************************
         private void bgWorkerLinkParser_DoWork(object sender, DoWorkEventArgs e)
         {
-            // The text box may only be read on its own thread. When called from another thread,
-            // the lookup is posted back to the dispatcher.
-            if (txtBox_DownloadUrl.CheckAccess())
-            {
-                string sUrl = txtBox_DownloadUrl.Text;
-                bUrlFound = flvFinder.GetFLVVideoUrl(sUrl);
-            }
-            else
-                txtBox_DownloadUrl.Dispatcher.BeginInvoke(new DoWorkEventHandler(bgWorkerLinkParser_DoWork), new object[] { sender, e });
+            // Runs on the worker's thread with the URL that loadUrl read from the text box. An
+            // exception reaches bgWorkerLinkParser_RunWorkerCompleted as e.Error.
+            string sUrl = (string)e.Argument;
+            bUrlFound = flvFinder.GetFLVVideoUrl(sUrl);
 
         }
 
@@ -238,7 +233,7 @@ namespace FentaRen
             //***************************************
             // on success
             //***************************************
-            if (bUrlFound)
+            if (e.Error == null && bUrlFound)
             {
                 txtBox_Filename.IsEnabled = true;
                 txtBox_Filename.Text = getFileName();
@@ -358,10 +353,10 @@ namespace FentaRen
             // back in every case.
             setDownloadingMode(false);
 
-            if (bDownloadCancelled)
+            if (bDownloadCancelled || e.Error != null)
             {
-                // The partial file is deleted on cancel. URL and name are kept, so the same clip
-                // can be started again.
+                // The partial file is deleted on cancel or failure. URL and name are kept, so the
+                // same clip can be started again.
                 bDownloadCancelled = false;
 
                 // Cleanup
@@ -434,33 +429,35 @@ namespace FentaRen
             String sTargetVideoFile = txtBox_Filename.Text;
 
 
-            // folder
-            if (!System.IO.Directory.Exists(m_sDownloadPath))
-            {
-                System.IO.Directory.CreateDirectory(m_sDownloadPath);
-            }
-
-
-            m_sDownloadFilePath = System.IO.Path.Combine(m_sDownloadPath, sTargetVideoFile + flvFinder.FileExtension);
-
-            FileInfo dlFileInfo = new FileInfo(m_sDownloadFilePath);
-            // Existing files are never overwritten. The suffix counts up until a free name is
-            // found, e.g. clip.flv, then clip_0001.flv, then clip_0002.flv.
-            int i = 0;
-            while (dlFileInfo.Exists)
-            {
-                i++;
-                m_sDownloadFilePath = System.IO.Path.Combine(m_sDownloadPath, sTargetVideoFile + string.Format("_{0:0000}", (i)) + flvFinder.FileExtension);
-                dlFileInfo = new FileInfo(m_sDownloadFilePath);
-            }
-
-            txtBox_TargetFilePath.Text = m_sDownloadFilePath;
-
             bool bSuccess = false;
 
-            // download file async
+            // A path the file system rejects, or a URL the download cannot start from, unlocks
+            // the controls again.
             try
             {
+                // folder
+                if (!System.IO.Directory.Exists(m_sDownloadPath))
+                {
+                    System.IO.Directory.CreateDirectory(m_sDownloadPath);
+                }
+
+
+                m_sDownloadFilePath = System.IO.Path.Combine(m_sDownloadPath, sTargetVideoFile + flvFinder.FileExtension);
+
+                FileInfo dlFileInfo = new FileInfo(m_sDownloadFilePath);
+                // Existing files are never overwritten. The suffix counts up until a free name is
+                // found, e.g. clip.flv, then clip_0001.flv, then clip_0002.flv.
+                int i = 0;
+                while (dlFileInfo.Exists)
+                {
+                    i++;
+                    m_sDownloadFilePath = System.IO.Path.Combine(m_sDownloadPath, sTargetVideoFile + string.Format("_{0:0000}", (i)) + flvFinder.FileExtension);
+                    dlFileInfo = new FileInfo(m_sDownloadFilePath);
+                }
+
+                txtBox_TargetFilePath.Text = m_sDownloadFilePath;
+
+                // download file async
                 string sUrl = null;
                 // Appending to null turns a null finder URL into an empty string. The Uri
                 // constructor rejects it, and the catch returns false.
@@ -475,6 +472,7 @@ namespace FentaRen
             }
             catch
             {
+                setDownloadingMode(false);
                 bSuccess = false;
             }
 

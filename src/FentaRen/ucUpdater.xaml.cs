@@ -25,7 +25,7 @@ namespace FentaRen
         string m_sUpdateFilePath = "";
 
 
-        internal const string c_sUpdateIniUrl = "http://www.update-server.example/software/update.ini";
+        internal const string c_sUpdateIniUrl = "https://www.update-server.example/software/update.ini";
         const string c_sUpdateId     = "videoconverter_2";
 
         public ucUpdater()
@@ -85,6 +85,7 @@ namespace FentaRen
                         nBytes /= 1024.0;
                         nBytes /= 1024.0;
                         m_sFileSizeNewVersion = String.Format("{0:0.##} MB", nBytes);
+                        resp.Close();
                     }
                     catch { };
 
@@ -139,7 +140,9 @@ namespace FentaRen
             if (grid_UpdateProgress.CheckAccess())
             {
                 grid_UpdateProgress.Visibility = Visibility.Hidden;
-                if (e.Cancelled)
+                m_webClient.Dispose();
+                // a failed download is offered again like a cancelled one, never installed
+                if (e.Cancelled || e.Error != null)
                 {
                     btn_CancelDownload.Visibility = Visibility.Hidden;
                     txtBlock_UpdateFound.Visibility = Visibility.Visible;
@@ -179,7 +182,7 @@ namespace FentaRen
 
                     TimeSpan elapsedSpan = TimeSpan.FromMilliseconds(dMsToDo);
                     txtBlock_UpdateDownloadTimeRemaining.Text = String.Format("{0:0}:{1:00}",
-                        elapsedSpan.TotalMinutes, elapsedSpan.Seconds);
+                        Math.Floor(elapsedSpan.TotalMinutes), elapsedSpan.Seconds);
                 }
             }
             else
@@ -213,9 +216,12 @@ namespace FentaRen
             try
             {
                 p.Start();
+                System.Windows.Application.Current.Shutdown();
             }
-            catch { };
-            System.Windows.Application.Current.Shutdown();
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, m_sFullProductTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
     }
 }

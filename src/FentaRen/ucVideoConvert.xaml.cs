@@ -216,16 +216,15 @@ namespace FentaRen
                 {
                     string sInputFile = fileDrop[i];
                     string sFile = sInputFile;
-                    // The extension is compared in lower case as plain text within stdFileFilter:
-                    // "clip.MKV" checks "mkv". A name without a dot makes Remove(0) keep the whole
-                    // name.
+                    // The extension is compared in lower case as a whole pattern of stdFileFilter:
+                    // "clip.MKV" checks "*.mkv". A name without a dot makes Remove(0) keep the
+                    // whole name.
                     int iPos = sFile.LastIndexOf(".");
-                    sFile = sFile.Remove(0, iPos + 1);
-                    if (!stdFileFilter.Contains(sFile.ToLower()))
+                    sFile = "*." + sFile.Remove(0, iPos + 1).ToLower();
+                    if (!stdFileFilter.Contains(sFile + ";") && !stdFileFilter.Contains(sFile + "|"))
                         continue;
 
-                    VideoFileListItem m_ListFile = addVideoFile(sInputFile);
-                    (listViewVideoFiles.ItemsSource as ObservableCollection<VideoFileListItem>).Add(m_ListFile);
+                    loadFileAndAddToList(sInputFile);
                 }
             }
         }
@@ -1537,11 +1536,13 @@ namespace FentaRen
 
                 btn_NavigateBack.IsEnabled = true;
 
-                // After a cancel, the output last reported by OnConvertProgress is removed.
+                // After a cancel, the output last reported by OnConvertProgress for the cancelled
+                // item is removed; none is when that item reported no progress.
                 if (bConvertCanceled)
                 {
                     bConvertCanceled = false;
-                    File.Delete(sCurConvertPath);
+                    if (sCurConvertPath != null)
+                        File.Delete(sCurConvertPath);
                 }
                 this.sCurConvertPath = null;
                 this.bConverting = false;
@@ -1576,15 +1577,19 @@ namespace FentaRen
 
                 // get datas from dvd-code
                 FileInfo m_fList = new FileInfo(objItem.FileLink);
-                // A title whose IFO file is gone ends this call without queuing anything and
-                // without reaching the finishing branch.
+                // A title whose IFO file is gone is skipped: OnConvertStop moves on to the next
+                // checked title, or to the finishing branch.
                 if (!m_fList.Exists)
+                {
+                    OnConvertStop();
                     return;
+                }
 
                 // Both setters rebuild g_sProfile and g_sExtension from the file on disk. The
-                // audio one runs last, so its result is what AddVideoDVD receives.
-                SetXMLVideoProfile();
+                // video one, which applies the audio settings too, runs last, so its result is
+                // what AddVideoDVD receives.
                 SetXMLAudioProfile();
+                SetXMLVideoProfile();
                 bConvertCanceled = false;
                 double dStart = 0;
                 double dStop = 0;
@@ -1644,7 +1649,8 @@ namespace FentaRen
                 if (bConvertCanceled)
                 {
                     bConvertCanceled = false;
-                    File.Delete(sCurConvertPath);
+                    if (sCurConvertPath != null)
+                        File.Delete(sCurConvertPath);
                 }
                 this.sCurConvertPath = null;
                 this.bConverting = false;
@@ -1667,7 +1673,8 @@ namespace FentaRen
         /// </summary>
         public void OnConvertProgress(int iProgressValue, string outputfile)
         {
-            // This is the only place sCurConvertPath is set during a run. The finishing branch of
+            // This is the only place sCurConvertPath gets a path during a run; OnConvertStop
+            // clears it once an item finishes. The finishing branch of
             // ConvertFileList/ConvertDVDList deletes this path after a cancel.
             this.sCurConvertPath = outputfile;
 
@@ -1726,6 +1733,8 @@ namespace FentaRen
 
             if (bConvertCanceled == false)
             {
+                // this item's output is finished, so a cancel of the next one must not delete it
+                this.sCurConvertPath = null;
             }
             // The index must move past the item just handled. Otherwise the search in
             // ConvertFileList/ConvertDVDList would find the same checked item again.

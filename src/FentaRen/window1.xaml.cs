@@ -562,8 +562,10 @@ namespace FentaRen
 
         private void Window_LayoutUpdated(object sender, EventArgs eventArgs)
         {
-            // Records the state after each layout pass for Activate to restore to.
-            PreviousWindowState = WindowState;
+            // Records the state after each layout pass for Activate to restore to; a minimized
+            // window keeps the state it was minimized from.
+            if (WindowState != System.Windows.WindowState.Minimized)
+                PreviousWindowState = WindowState;
         }
 
         // Paths already handed to the converter: OnActivated passes the same command line at
@@ -589,8 +591,7 @@ namespace FentaRen
         {
             if (restoreIfMinimized && this.WindowState == System.Windows.WindowState.Minimized)
             {
-                // Any recorded state other than Normal, including Minimized, restores to
-                // Maximized.
+                // Any recorded state other than Normal restores to Maximized.
                 this.WindowState = PreviousWindowState == System.Windows.WindowState.Normal ? System.Windows.WindowState.Normal : System.Windows.WindowState.Maximized;
             }
             return base.Activate();
@@ -730,8 +731,8 @@ namespace FentaRen
                 // to "en".
                 try
                 {
-                    regKeyMyCompanyProduct = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(sRegKey);//HKEY_CURRENT_USER
-                    sTagLanguage = regKeyMyCompanyProduct.GetValue(sValueName).ToString();
+                    using (regKeyMyCompanyProduct = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(sRegKey))//HKEY_CURRENT_USER
+                        sTagLanguage = regKeyMyCompanyProduct.GetValue(sValueName).ToString();
                 }
                 catch
                 {
@@ -1066,8 +1067,10 @@ namespace FentaRen
                     TranslationManager.Instance.GetString("IDS_MSG_Q0_ABORT_CONVERSION"),
                     MessageBoxButtons.YesNo, MessageBoxIcons.Question);
 
-                // Cancelling keeps the window open; the close is tried again from the Yes handler.
+                // Cancelling keeps the window open, with the API still running; the close is tried
+                // again from the Yes handler.
                 e.Cancel = true;
+                return;
             }
             else
             {
@@ -1141,15 +1144,20 @@ namespace FentaRen
 
         private void deserialize()
         {
-            FileStream fileXml;
+            FileStream fileXml = null;
+            Serialization serialization;
             try
             {
-                // Any failure to open the file, as on a first run, leaves the defaults: keep size
-                // and position on, automatic updates on.
+                // Any failure to open or read the file, as on a first run or with a corrupt file,
+                // leaves the defaults: keep size and position on, automatic updates on.
                 fileXml = new FileStream(m_sSettingsPath, FileMode.Open);
+                XmlSerializer xmlSerialize = new XmlSerializer(typeof(Serialization));
+                serialization = (Serialization)xmlSerialize.Deserialize(fileXml);
             }
             catch
             {
+                if (fileXml != null)
+                    fileXml.Close();
                 checkBox_SettingsKeepScreenSizeAndPosition.IsChecked = true;
 
                 m_bAutoUpdate = true;
@@ -1157,8 +1165,6 @@ namespace FentaRen
                 return;
             }
 
-            XmlSerializer xmlSerialize = new XmlSerializer(typeof(Serialization));
-            Serialization serialization = (Serialization)xmlSerialize.Deserialize(fileXml);
             fileXml.Close();
 
             checkBox_SettingsKeepScreenSizeAndPosition.IsChecked = serialization.KeepScreenSizeAndLocation;

@@ -217,12 +217,13 @@ namespace HDX4MediaConverter
               
                    try
                     {
-                        // Any exception from AddJob is discarded here and raises no error event.
+                        // Any exception from AddJob is reported as an error, as Run reports its own.
                         oHDX4MediaConverter.AddJob(oJob);
                     }
 
-                    catch (Exception )
+                    catch (Exception ex)
                     {
+                        OnHDX4MediaConverterError(0, ex.Message);
                     }
             }
             else if (b2Dto3D)
@@ -584,8 +585,9 @@ namespace HDX4MediaConverter
                         oHDX4MediaConverter.AddJob(oJob);
                     }
 
-                    catch (Exception )
+                    catch (Exception ex)
                     {
+                        OnHDX4MediaConverterError(0, ex.Message);
                     }
             }
             else if (b2Dto3D)
@@ -945,8 +947,9 @@ namespace HDX4MediaConverter
                        oHDX4MediaConverter.AddJob(oJob);
                     }
 
-                    catch (Exception )
+                    catch (Exception ex)
                     {
+                        OnHDX4MediaConverterError(0, ex.Message);
                     }
 
 
@@ -1003,8 +1006,9 @@ namespace HDX4MediaConverter
                         oHDX4MediaConverter.AddJob(oJob);
                     }
 
-                    catch (Exception )
+                    catch (Exception ex)
                     {
+                        OnHDX4MediaConverterError(0, ex.Message);
                     }
 
 

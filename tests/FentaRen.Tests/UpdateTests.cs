@@ -64,6 +64,25 @@ namespace FentaRen.Tests
         }
     }
 
+    /// <summary>
+    /// Hands the requests for the update server's https addresses to a loopback server in plain
+    /// http; RegisterPrefix holds for the whole process, so it is registered once.
+    /// </summary>
+    internal class UpdateServerRedirect : IWebRequestCreate
+    {
+        public static string sBaseUrl;
+
+        static UpdateServerRedirect()
+        {
+            WebRequest.RegisterPrefix("https://www.update-server.example/", new UpdateServerRedirect());
+        }
+
+        public WebRequest Create(Uri uri)
+        {
+            return WebRequest.Create(sBaseUrl + uri.PathAndQuery.Substring(1));
+        }
+    }
+
     public class UpdateTests
     {
         private const string c_sCompany = "FentaRen Tests";
@@ -97,7 +116,8 @@ namespace FentaRen.Tests
                 Assert.True(bResult);
                 Assert.True(checkUpdate.bNewVersionFound);
                 Assert.Equal("1.0.14.101", checkUpdate.ServerDllVersion);
-                Assert.Equal("http://127.0.0.1/setup_1.0.14.101.exe", checkUpdate.sUpdateUrl);
+                // the ini's http link is fetched over https
+                Assert.Equal("https://127.0.0.1/setup_1.0.14.101.exe", checkUpdate.sUpdateUrl);
             }
         }
 
@@ -126,9 +146,9 @@ namespace FentaRen.Tests
             Assert.False(checkUpdate.bNewVersionFound);
         }
 
-        // The video-sites DLL update as the download view runs it, its update server reached
-        // through a loopback proxy: a failed download keeps the installed DLL, a newer one
-        // replaces it.
+        // The video-sites DLL update as the download view runs it, its update server's https
+        // addresses handed to the loopback server: a failed download keeps the installed DLL, a
+        // newer one replaces it.
         [Fact]
         public void VideoSitesDllIsReplacedOnlyByACompleteDownload()
         {
@@ -136,7 +156,6 @@ namespace FentaRen.Tests
             string sCompanyPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), c_sDllCompany);
             string sDllPath = Path.Combine(sCompanyPath, c_sProduct, "HDX4VideoSites.dll");
             bool bDllServed = false;
-            IWebProxy oldProxy = WebRequest.DefaultWebProxy;
             using (LoopbackServer server = new LoopbackServer((request, response) =>
             {
                 if (request.Url.AbsolutePath.EndsWith(".ini"))
@@ -148,7 +167,7 @@ namespace FentaRen.Tests
             {
                 try
                 {
-                    WebRequest.DefaultWebProxy = new WebProxy(server.sBaseUrl);
+                    UpdateServerRedirect.sBaseUrl = server.sBaseUrl;
                     // an installed DLL of version 1.0.0.0
                     Directory.CreateDirectory(Path.GetDirectoryName(sDllPath));
                     File.Copy(typeof(VideoSites.CFlvFinder).Assembly.Location, sDllPath);
@@ -168,7 +187,6 @@ namespace FentaRen.Tests
                 }
                 finally
                 {
-                    WebRequest.DefaultWebProxy = oldProxy;
                     if (Directory.Exists(sCompanyPath))
                         Directory.Delete(sCompanyPath, true);
                 }
