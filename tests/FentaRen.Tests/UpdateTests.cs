@@ -13,8 +13,7 @@ namespace FentaRen.Tests
 {
     /// <summary>
     /// Serves each request on 127.0.0.1 with the text the test's responder returns; the
-    /// responder may set headers and the status on the response. Requests for any host are
-    /// served, so the server can stand in as the proxy too.
+    /// responder may set headers and the status on the response.
     /// </summary>
     internal class LoopbackServer : IDisposable
     {
@@ -25,7 +24,7 @@ namespace FentaRen.Tests
         {
             int iPort = FreePort();
             sBaseUrl = "http://127.0.0.1:" + iPort + "/";
-            m_listener.Prefixes.Add("http://*:" + iPort + "/");
+            m_listener.Prefixes.Add(sBaseUrl);
             m_listener.Start();
             Thread thread = new Thread(() =>
             {
