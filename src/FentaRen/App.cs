@@ -31,14 +31,14 @@ namespace FentaRen
             }
             catch (Exception ex)
             {
-                EMExceptionReporter er = new EMExceptionReporter(ex);
+                new EMExceptionReporter(ex);
             }
         }
 
         // Global Exception Handler 
         static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            EMExceptionReporter er = new EMExceptionReporter(e.ExceptionObject as Exception);
+            new EMExceptionReporter(e.ExceptionObject as Exception);
         }
 
 

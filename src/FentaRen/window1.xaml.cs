@@ -360,11 +360,11 @@ namespace FentaRen
             // Each of these attributes must be on the assembly: GetCustomAttribute returns null
             // when one is missing, and reading it then throws. The values replace the field
             // defaults above.
-            AssemblyTitleAttribute productAttr = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
-            m_sProductName = productAttr.Title;
+            AssemblyTitleAttribute titleAttr = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
+            m_sProductName = titleAttr.Title;
 
-            AssemblyProductAttribute productAttr2 = (AssemblyProductAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyProductAttribute));
-            m_sFullProductTitle = productAttr2.Product;
+            AssemblyProductAttribute productAttr = (AssemblyProductAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyProductAttribute));
+            m_sFullProductTitle = productAttr.Product;
             txtProduct.Text = m_sFullProductTitle;
 
             AssemblyCompanyAttribute companyAttr = (AssemblyCompanyAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyCompanyAttribute));
@@ -404,8 +404,7 @@ namespace FentaRen
             sEVideoConverter.uc_Download.MainWindow = this;
 
 
-            // The bound 15 matches the length of backColors.
-            for (int i = 0; i < 15; i++)
+            for (int i = 0; i < backColors.Length; i++)
             {
                 backgroundBrushes[i] = new SolidColorBrush(backColors[i]);
             }
@@ -426,7 +425,7 @@ namespace FentaRen
             {
                 ucCategoryItem newItem = new ucCategoryItem(imagePath + "Profiles\\" + sAudioProfile + ".png", sAudioProfile, this);
                 newItem.MouseEnter += new System.Windows.Input.MouseEventHandler(SEMenuItem_MouseEnter);
-                newItem.MouseLeave += new System.Windows.Input.MouseEventHandler(this.categoryItem1_MouseLeave);
+                newItem.MouseLeave += new System.Windows.Input.MouseEventHandler(this.categoryItem_MouseLeave);
                 newItem.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(catItem_MouseLeftButtonUp);
                 sEMenu.addControl(newItem);
             }
@@ -689,14 +688,12 @@ namespace FentaRen
             DirectoryInfo dirInfo = new DirectoryInfo(sProfilePath);
             if (!dirInfo.Exists)
             {
-                MissingComponentException mcex = new MissingComponentException(sProfilePath, ActionType.OfferRepairAndOrUpdateFromBugreport);
-                throw mcex;
+                throw new MissingComponentException(sProfilePath, ActionType.OfferRepairAndOrUpdateFromBugreport);
             }
             FileInfo[] aXmlFiles = dirInfo.GetFiles("*.xml");
             if (aXmlFiles.Length == 0)
             {
-                MissingComponentException mcex = new MissingComponentException("Profiles in " + sProfilePath, ActionType.OfferRepairAndOrUpdateFromBugreport);
-                throw mcex;
+                throw new MissingComponentException("Profiles in " + sProfilePath, ActionType.OfferRepairAndOrUpdateFromBugreport);
             }
             Profile[] aProfiles = new Profile[aXmlFiles.Length];
 
@@ -720,10 +717,8 @@ namespace FentaRen
                 profile.XmlPath = sPath;
 
                 string sTagLanguage;
-                string sCompanyName = m_sCompanyName;
-                string sProductName = m_sProductName;
                 string sValueName = "LanguageId";
-                string sRegKey = string.Format("Software\\{0}\\{1}", sCompanyName, sProductName);
+                string sRegKey = string.Format("Software\\{0}\\{1}", m_sCompanyName, m_sProductName);
                 RegistryKey regKeyMyCompanyProduct;
 
                 // Any failure reading the LanguageId value under
@@ -827,7 +822,7 @@ namespace FentaRen
                 ucCategoryItem categoryItem = new ucCategoryItem(@"pack://application:,,,/Images/Profiles/" + sName + ".png", sName, this);
                 
                 categoryItem.MouseEnter += new System.Windows.Input.MouseEventHandler(SEMenuItem_MouseEnter);
-                categoryItem.MouseLeave += new System.Windows.Input.MouseEventHandler(this.categoryItem1_MouseLeave);
+                categoryItem.MouseLeave += new System.Windows.Input.MouseEventHandler(this.categoryItem_MouseLeave);
                 categoryItem.AddDevice(profile);
                 sEMenu.addControl(categoryItem);
                 categoryItemList.Add(categoryItem);
@@ -929,8 +924,7 @@ namespace FentaRen
         
         private bool checkForUpdate()
         {
-            bool bIsUpdateAvailable = sE_Updater.checkForUpdates();
-            return bIsUpdateAvailable;
+            return sE_Updater.checkForUpdates();
         }
 
 
@@ -979,7 +973,7 @@ namespace FentaRen
             control.IsEnabled = true;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void btnSettingsOK_Click(object sender, RoutedEventArgs e)
         {
             border_Settings.Visibility = System.Windows.Visibility.Hidden;
             unBlurControl(this.grid_Main);
@@ -1078,9 +1072,7 @@ namespace FentaRen
                 serialize();
             }
 
-            var Safety = new WindowInteropHelper(this);
-            IntPtr MainHandle = Safety.Handle;
-            AshInet2Api.ainet_Shutdown(MainHandle);
+            AshInet2Api.ainet_Shutdown(Handle);
         }
 
         private void button_QuitDuringConversion_No_Click(object sender, RoutedEventArgs e)
@@ -1110,34 +1102,24 @@ namespace FentaRen
         {
             // The check boxes are two-state and deserialize always sets them, so IsChecked has a
             // value here.
-            bool bKeepScreenSizeAndLocation = checkBox_SettingsKeepScreenSizeAndPosition.IsChecked.Value;
             m_bAutoUpdate = checkBox_SettingsCheckForUpdates.IsChecked.Value;
-
-            // Size and position are stored even when maximized; loading ignores them in that case.
-            double dWindowWidth = this.ActualWidth;
-            double dWindowHeight = this.ActualHeight;
-            double dWindowLeft = this.Left;
-            double dWindowTop = this.Top;
-            WindowState eWindowState = WindowState;
-
-            int nIndexLanguage = combo_SettingsLanguage.SelectedIndex;
 
             Serialization serialization = new Serialization();
             serialization.AutoUpdate = m_bAutoUpdate;
-            serialization.KeepScreenSizeAndLocation = bKeepScreenSizeAndLocation;
-            serialization.WindowHeight = dWindowHeight;
-            serialization.WindowLeft = dWindowLeft;
-            serialization.WindowState = eWindowState;
-            serialization.WindowTop = dWindowTop;
-            serialization.WindowWidth = dWindowWidth;
+            serialization.KeepScreenSizeAndLocation = checkBox_SettingsKeepScreenSizeAndPosition.IsChecked.Value;
+            // Size and position are stored even when maximized; loading ignores them in that case.
+            serialization.WindowHeight = this.ActualHeight;
+            serialization.WindowLeft = this.Left;
+            serialization.WindowState = WindowState;
+            serialization.WindowTop = this.Top;
+            serialization.WindowWidth = this.ActualWidth;
             serialization.ConversionTargetPath = sEVideoConverter.TextboxConvertPath.Text;
             serialization.DownloadTargetPath = sEVideoConverter.uc_Download.txtBox_DownloadPath.Text;
             serialization.PlayerCountTimeUp = sEVideoConverter.contrMiniPlayer.m_bPlayerCountTimeUp;
 
             XmlSerializer xmlSerialize = new XmlSerializer(typeof(Serialization));
-            FileStream fileXml;
             // FileMode.Create replaces any earlier settings file.
-            fileXml = new FileStream(m_sSettingsPath, FileMode.Create);
+            FileStream fileXml = new FileStream(m_sSettingsPath, FileMode.Create);
             xmlSerialize.Serialize(fileXml, serialization);
             fileXml.Close();
         }
@@ -1299,7 +1281,7 @@ namespace FentaRen
             }
         }
 
-        private void categoryItem1_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
+        private void categoryItem_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
             // Leaving a tile cancels any pending fade.
             m_rectFadeOutTimer.Stop();

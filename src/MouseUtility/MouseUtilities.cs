@@ -29,7 +29,7 @@ namespace MouseUtility
             Win32Point w32Mouse = new Win32Point();
             GetCursorPos(ref w32Mouse);
 
-            return relativeTo.PointFromScreen(new Point((double) w32Mouse.X, (double) w32Mouse.Y));
+            return relativeTo.PointFromScreen(new Point(w32Mouse.X, w32Mouse.Y));
         }
     }
 }
