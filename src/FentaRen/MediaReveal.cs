@@ -266,7 +266,6 @@ namespace FentaRen
         public void AnalyzeFile(string inputfile)
         {
             IMediaReveal mediaReveal = null;
-            System.IO.FileInfo fileInfo = null;
 
             uint uiCount = 0;
             long llLength = 0;
@@ -275,11 +274,10 @@ namespace FentaRen
             IMediaRevealVideoStreamDescription videoInfo = null;
             IMediaRevealAudioStreamDescription audioInfo = null;
 
-            string sDuration = null;
             string sText = null;
 
             IMediaRevealComment mediaComment = null;
-            uint count2;
+            uint commentCount;
             EMR_TAG_NAME tagName;
             string value;
 
@@ -287,7 +285,8 @@ namespace FentaRen
             // report read as null or 0 instead of stale data.
             this.ResetAll();
 
-            fileInfo = new System.IO.FileInfo(inputfile);
+            // Throws for a null, empty or malformed path.
+            new System.IO.FileInfo(inputfile);
 
             mediaReveal = this.oMediaReveal;
 
@@ -357,9 +356,7 @@ namespace FentaRen
                 // The duration is in 100 ns units (10,000,000 per second) and is truncated to
                 // whole seconds. For example, 54,000,000,000 becomes 5400 s, shown as "01:30:00".
                 llLength /= 10000000;
-                sDuration = new TimeSpan(0, 0, (int) llLength).ToString();
-
-                this.sFileDuration = sDuration;
+                this.sFileDuration = new TimeSpan(0, 0, (int) llLength).ToString();
                 this.lFileDuration = llLength;
             }
             else
@@ -608,9 +605,9 @@ namespace FentaRen
             try
             {
                 oMediaReveal.GetCommnet(out mediaComment);
-                mediaComment.GetCommentsCount(out count2);
+                mediaComment.GetCommentsCount(out commentCount);
 
-                for (uiCount = 0; uiCount < count2; uiCount++)
+                for (uiCount = 0; uiCount < commentCount; uiCount++)
                 {
                     mediaComment.GetComment(uiCount, out sText, out tagName);
 
@@ -698,16 +695,12 @@ namespace FentaRen
             streamInfo.GetChaptersInfo((uint) track, out chapterInfo);
             long llLength = chapterInfo.llDuration;
 
-            string sDuration = null;
-
             if (llLength > 0)
             {
                 // The chapter duration is in 100 ns units and is truncated to whole seconds, as in
                 // AnalyzeFile.
                 llLength /= 10000000;
-                sDuration = new TimeSpan(0, 0, (int) llLength).ToString();
-
-                this.sFileDuration = sDuration;
+                this.sFileDuration = new TimeSpan(0, 0, (int) llLength).ToString();
                 this.lFileDuration = llLength;
             }
             else
@@ -833,8 +826,8 @@ namespace FentaRen
 
             uint cTitles;
             long llLength;
-            int iches;
-            IMediaRevealVideoStreamDescription audioInfo;
+            int iLongestTitle;
+            IMediaRevealVideoStreamDescription videoInfo;
             string sDuration = null;
 
             this.ResetAll();
@@ -854,30 +847,29 @@ namespace FentaRen
             mediaReveal.GetNumberOfTitles(out cTitles);
 
             llLength = 0;
-            iches = 0;
+            iLongestTitle = 0;
 
             // i is the zero-based title index stored in iTitle. Row names show i + 1.
-            for (int i = 0; i < (long) (cTitles); i++)
+            for (int i = 0; i < cTitles; i++)
             {
                 IMediaRevealStreamsInfo streamInfo;
                 mediaReveal.GetTitleStreamsInfo((uint) i, out streamInfo);
-                audioInfo = null;
-                streamInfo.GetVideoStreamInfo(0, out audioInfo);
+                videoInfo = null;
+                streamInfo.GetVideoStreamInfo(0, out videoInfo);
 
                 long lDuration = 0;
-                audioInfo.GetLength(out lDuration);
+                videoInfo.GetLength(out lDuration);
                 // The length is in 100 ns units. For example, 72,000,000,000 is 7200 s.
-                double diDuration = lDuration/10000000.0;
 
                 double d = 0;
-                audioInfo.GetFramerate(out d);
+                videoInfo.GetFramerate(out d);
                 // Uses the culture's default number format, unlike the three-decimal format in
                 // AnalyzeFile.
                 string framerate = d.ToString() + " fps";
 
                 int width = 0;
                 int height = 0;
-                audioInfo.GetFarmeSize(out width, out height);
+                videoInfo.GetFarmeSize(out width, out height);
                 string screensize = width.ToString() + " x " + height.ToString();
 
                 // Selects the stream at index k + 1, because slot 0 of ColLanguages holds "-". The
@@ -894,7 +886,7 @@ namespace FentaRen
 
                 System.Collections.ArrayList ColLanguageIDs =
                     new System.Collections.ArrayList();
-                ColLanguageIDs.Add((int) (-1));
+                ColLanguageIDs.Add(-1);
 
                 uint cStreams;
                 streamInfo.GetNumberOfAudioStreams(out cStreams);
@@ -988,7 +980,7 @@ namespace FentaRen
 
                 System.Collections.ArrayList ColSubpictureIDs =
                     new System.Collections.ArrayList();
-                ColSubpictureIDs.Add((int) (-1));
+                ColSubpictureIDs.Add(-1);
 
                 streamInfo.GetNumberOfSubpictureStreams(out cStreams);
 
@@ -1047,8 +1039,7 @@ namespace FentaRen
                 sDuration = "";
                 if (lDuration > 0)
                 {
-                    long l2 = lDuration/10000000;
-                    sDuration = new TimeSpan(0, 0, (int) l2).ToString();
+                    sDuration = new TimeSpan(0, 0, (int) (lDuration/10000000)).ToString();
                 }
                 listItem.lDuration = lDuration;
                 listItem.FileDuration = sDuration;
@@ -1085,7 +1076,7 @@ namespace FentaRen
                 if (lDuration > llLength)
                 {
                     llLength = lDuration;
-                    iches = i;
+                    iLongestTitle = i;
                 }
 
                 uint cChapters;
@@ -1098,12 +1089,12 @@ namespace FentaRen
                     MR_CHAPTER_DESCRIPTION chapterInfo = new MR_CHAPTER_DESCRIPTION();
                     streamInfo.GetChaptersInfo(j, out chapterInfo);
 
-                    FentaRen.VideoDVDListData.VideoDVDListItem listItem2 =
+                    FentaRen.VideoDVDListData.VideoDVDListItem chapterItem =
                         new FentaRen.VideoDVDListData.VideoDVDListItem();
-                    listItem2.FileName = dirname + " Title " + (i + 1) + " - Chapter " +
+                    chapterItem.FileName = dirname + " Title " + (i + 1) + " - Chapter " +
                                          (j + 1);
-                    listItem2.FileLink = folder;
-                    listItem2.MetaTitle = dirname;
+                    chapterItem.FileLink = folder;
+                    chapterItem.MetaTitle = dirname;
 
                     sDuration = "";
                     lDuration = 0;
@@ -1114,29 +1105,29 @@ namespace FentaRen
                         lDuration = chapterInfo.llDuration/10000000;
                         sDuration = new TimeSpan(0, 0, (int) lDuration).ToString();
                     }
-                    listItem2.FileDuration = sDuration;
-                    listItem2.Duration = lDuration;
-                    listItem2.iTitle = i;
-                    listItem2.iNumberOfChapters = 0;
-                    listItem2.iChapter = (int) j;
-                    listItem2.IsSelected = true;
-                    listItem2.ColLanguages = ColLanguages;
-                    listItem2.ColSubpictures = ColSubpictures;
-                    listItem2.iSelectedLanguage = iSelected;
-                    listItem2.ColLanguageIDs = ColLanguageIDs;
-                    listItem2.ColSubpictureIDs = ColSubpictureIDs;
-                    listItem2.FileScreensize = screensize;
-                    listItem2.FileFramerate = framerate;
-                    listItem2.lStartTime = chapterInfo.llStartTime;
-                    listItem2.lDuration = chapterInfo.llDuration;
-                    listItem2.IsSelected = false;
+                    chapterItem.FileDuration = sDuration;
+                    chapterItem.Duration = lDuration;
+                    chapterItem.iTitle = i;
+                    chapterItem.iNumberOfChapters = 0;
+                    chapterItem.iChapter = (int) j;
+                    chapterItem.IsSelected = true;
+                    chapterItem.ColLanguages = ColLanguages;
+                    chapterItem.ColSubpictures = ColSubpictures;
+                    chapterItem.iSelectedLanguage = iSelected;
+                    chapterItem.ColLanguageIDs = ColLanguageIDs;
+                    chapterItem.ColSubpictureIDs = ColSubpictureIDs;
+                    chapterItem.FileScreensize = screensize;
+                    chapterItem.FileFramerate = framerate;
+                    chapterItem.lStartTime = chapterInfo.llStartTime;
+                    chapterItem.lDuration = chapterInfo.llDuration;
+                    chapterItem.IsSelected = false;
                     // Chapter rows start collapsed beneath their title row.
-                    listItem2.Visibility = System.Windows.Visibility.Collapsed;
+                    chapterItem.Visibility = System.Windows.Visibility.Collapsed;
 
                     (ctrlVideoConvert.listViewVideoDVD.ItemsSource as
                         System.Collections.ObjectModel.ObservableCollection
                             <FentaRen.VideoDVDListData.VideoDVDListItem>).Add(
-                                listItem2);
+                                chapterItem);
                 }
             }
         }
