@@ -271,7 +271,7 @@ namespace HDX4MediaConverter
 
                 oPFVideoEnhancerZoneBase.GetID(out oEnhancerZoneType);
 
-                HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings oPFVideoEnhancerZone = (HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings)oPFVideoEnhancerZoneBase as HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings;
+                HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings oPFVideoEnhancerZone = (HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings)oPFVideoEnhancerZoneBase;
 
                 // In the 3D branch the enhancer is still put into the chain, but with no auto
                 // colour balance and a strength of 0.
@@ -303,7 +303,7 @@ namespace HDX4MediaConverter
 
                 oPFVideo3DZoneBase.GetID(out o3DZoneType);
 
-                HDX4MediaConverter2.IHDX4MCFVideo3DSettings oPFVideo3DZone = (HDX4MediaConverter2.IHDX4MCFVideo3DSettings)oPFVideo3DZoneBase as HDX4MediaConverter2.IHDX4MCFVideo3DSettings;
+                HDX4MediaConverter2.IHDX4MCFVideo3DSettings oPFVideo3DZone = (HDX4MediaConverter2.IHDX4MCFVideo3DSettings)oPFVideo3DZoneBase;
 
                 oPFVideo3DZone.Set3DMode((HDX4MediaConverter2.EBEPF3DMode)i3DMode);
                 oPFVideo3DZone.SetFlip(b3DFlip);
@@ -635,7 +635,7 @@ namespace HDX4MediaConverter
 
                 oPFVideoEnhancerZoneBase.GetID(out oEnhancerZoneType);
 
-                HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings oPFVideoEnhancerZone = (HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings)oPFVideoEnhancerZoneBase as HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings;
+                HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings oPFVideoEnhancerZone = (HDX4MediaConverter2.IHDX4MCFVideoEnhancerSettings)oPFVideoEnhancerZoneBase;
 
                 oPFVideoEnhancerZone.SetAutoColorBalance(false);
                 oPFVideoEnhancerZone.SetEnhancementStrength(0);
@@ -665,7 +665,7 @@ namespace HDX4MediaConverter
 
                 oPFVideo3DZoneBase.GetID(out o3DZoneType);
 
-                HDX4MediaConverter2.IHDX4MCFVideo3DSettings oPFVideo3DZone = (HDX4MediaConverter2.IHDX4MCFVideo3DSettings)oPFVideo3DZoneBase as HDX4MediaConverter2.IHDX4MCFVideo3DSettings;
+                HDX4MediaConverter2.IHDX4MCFVideo3DSettings oPFVideo3DZone = (HDX4MediaConverter2.IHDX4MCFVideo3DSettings)oPFVideo3DZoneBase;
 
                 oPFVideo3DZone.Set3DMode((HDX4MediaConverter2.EBEPF3DMode)i3DMode);
                 oPFVideo3DZone.SetFlip(b3DFlip);
@@ -1072,26 +1072,26 @@ namespace HDX4MediaConverter
             add
             {
                 MediaConverterStartEventHandler oldStartHandler;
-                MediaConverterStartEventHandler newStartHandler = OnMediaConverterStartEvent;
+                MediaConverterStartEventHandler currentStartHandler = OnMediaConverterStartEvent;
                 do
                 {
-                    oldStartHandler = newStartHandler;
-                    MediaConverterStartEventHandler tempStartHandler = (MediaConverterStartEventHandler)System.Delegate.Combine(oldStartHandler, value);
-                    newStartHandler = System.Threading.Interlocked.CompareExchange<MediaConverterStartEventHandler>(ref OnMediaConverterStartEvent, tempStartHandler, oldStartHandler);
-                } while (newStartHandler != oldStartHandler);
+                    oldStartHandler = currentStartHandler;
+                    MediaConverterStartEventHandler updatedStartHandler = (MediaConverterStartEventHandler)System.Delegate.Combine(oldStartHandler, value);
+                    currentStartHandler = System.Threading.Interlocked.CompareExchange<MediaConverterStartEventHandler>(ref OnMediaConverterStartEvent, updatedStartHandler, oldStartHandler);
+                } while (currentStartHandler != oldStartHandler);
             }
             // Same retry loop as add, but using Delegate.Remove. Removing a handler that is not
             // subscribed leaves the list unchanged.
             remove
             {
                 MediaConverterStartEventHandler oldStartHandler;
-                MediaConverterStartEventHandler newStartHandler = OnMediaConverterStartEvent;
+                MediaConverterStartEventHandler currentStartHandler = OnMediaConverterStartEvent;
                 do
                 {
-                    oldStartHandler = newStartHandler;
-                    MediaConverterStartEventHandler tempStartHandler = (MediaConverterStartEventHandler)System.Delegate.Remove(oldStartHandler, value);
-                    newStartHandler = System.Threading.Interlocked.CompareExchange<MediaConverterStartEventHandler>(ref OnMediaConverterStartEvent, tempStartHandler, oldStartHandler);
-                } while (newStartHandler != oldStartHandler);
+                    oldStartHandler = currentStartHandler;
+                    MediaConverterStartEventHandler updatedStartHandler = (MediaConverterStartEventHandler)System.Delegate.Remove(oldStartHandler, value);
+                    currentStartHandler = System.Threading.Interlocked.CompareExchange<MediaConverterStartEventHandler>(ref OnMediaConverterStartEvent, updatedStartHandler, oldStartHandler);
+                } while (currentStartHandler != oldStartHandler);
             }
         }
  
@@ -1103,24 +1103,24 @@ namespace HDX4MediaConverter
             add
             {
                 MediaConverterStopEventHandler oldStopHandler;
-                MediaConverterStopEventHandler newStopHandler = OnMediaConverterStopEvent;
+                MediaConverterStopEventHandler currentStopHandler = OnMediaConverterStopEvent;
                 do
                 {
-                    oldStopHandler = newStopHandler;
-                    MediaConverterStopEventHandler tempStopHandler = (MediaConverterStopEventHandler)System.Delegate.Combine(oldStopHandler, value);
-                    newStopHandler = System.Threading.Interlocked.CompareExchange<MediaConverterStopEventHandler>(ref OnMediaConverterStopEvent, tempStopHandler, oldStopHandler);
-                } while (newStopHandler != oldStopHandler);
+                    oldStopHandler = currentStopHandler;
+                    MediaConverterStopEventHandler updatedStopHandler = (MediaConverterStopEventHandler)System.Delegate.Combine(oldStopHandler, value);
+                    currentStopHandler = System.Threading.Interlocked.CompareExchange<MediaConverterStopEventHandler>(ref OnMediaConverterStopEvent, updatedStopHandler, oldStopHandler);
+                } while (currentStopHandler != oldStopHandler);
             }
             remove
             {
                 MediaConverterStopEventHandler oldStopHandler;
-                MediaConverterStopEventHandler newStopHandler = OnMediaConverterStopEvent;
+                MediaConverterStopEventHandler currentStopHandler = OnMediaConverterStopEvent;
                 do
                 {
-                    oldStopHandler = newStopHandler;
-                    MediaConverterStopEventHandler tempStopHandler = (MediaConverterStopEventHandler)System.Delegate.Remove(oldStopHandler, value);
-                    newStopHandler = System.Threading.Interlocked.CompareExchange<MediaConverterStopEventHandler>(ref OnMediaConverterStopEvent, tempStopHandler, oldStopHandler);
-                } while (newStopHandler != oldStopHandler);
+                    oldStopHandler = currentStopHandler;
+                    MediaConverterStopEventHandler updatedStopHandler = (MediaConverterStopEventHandler)System.Delegate.Remove(oldStopHandler, value);
+                    currentStopHandler = System.Threading.Interlocked.CompareExchange<MediaConverterStopEventHandler>(ref OnMediaConverterStopEvent, updatedStopHandler, oldStopHandler);
+                } while (currentStopHandler != oldStopHandler);
             }
         }
 
@@ -1132,24 +1132,24 @@ namespace HDX4MediaConverter
             add
             {
                 MediaConverterProgressEventHandler oldProgressHandler;
-                MediaConverterProgressEventHandler newProgressHandler = OnMediaConverterProgressEvent;
+                MediaConverterProgressEventHandler currentProgressHandler = OnMediaConverterProgressEvent;
                 do
                 {
-                    oldProgressHandler = newProgressHandler;
-                    MediaConverterProgressEventHandler tempProgressHandler = (MediaConverterProgressEventHandler)System.Delegate.Combine(oldProgressHandler, value);
-                    newProgressHandler = System.Threading.Interlocked.CompareExchange<MediaConverterProgressEventHandler>(ref OnMediaConverterProgressEvent, tempProgressHandler, oldProgressHandler);
-                } while (newProgressHandler != oldProgressHandler);
+                    oldProgressHandler = currentProgressHandler;
+                    MediaConverterProgressEventHandler updatedProgressHandler = (MediaConverterProgressEventHandler)System.Delegate.Combine(oldProgressHandler, value);
+                    currentProgressHandler = System.Threading.Interlocked.CompareExchange<MediaConverterProgressEventHandler>(ref OnMediaConverterProgressEvent, updatedProgressHandler, oldProgressHandler);
+                } while (currentProgressHandler != oldProgressHandler);
             }
             remove
             {
                 MediaConverterProgressEventHandler oldProgressHandler;
-                MediaConverterProgressEventHandler newProgressHandler = OnMediaConverterProgressEvent;
+                MediaConverterProgressEventHandler currentProgressHandler = OnMediaConverterProgressEvent;
                 do
                 {
-                    oldProgressHandler = newProgressHandler;
-                    MediaConverterProgressEventHandler tempProgressHandler = (MediaConverterProgressEventHandler)System.Delegate.Remove(oldProgressHandler, value);
-                    newProgressHandler = System.Threading.Interlocked.CompareExchange<MediaConverterProgressEventHandler>(ref OnMediaConverterProgressEvent, tempProgressHandler, oldProgressHandler);
-                } while (newProgressHandler != oldProgressHandler);
+                    oldProgressHandler = currentProgressHandler;
+                    MediaConverterProgressEventHandler updatedProgressHandler = (MediaConverterProgressEventHandler)System.Delegate.Remove(oldProgressHandler, value);
+                    currentProgressHandler = System.Threading.Interlocked.CompareExchange<MediaConverterProgressEventHandler>(ref OnMediaConverterProgressEvent, updatedProgressHandler, oldProgressHandler);
+                } while (currentProgressHandler != oldProgressHandler);
             }
         }
 
@@ -1161,24 +1161,24 @@ namespace HDX4MediaConverter
             add
             {
                 MediaConverterErrorEventHandler oldErrorHandler;
-                MediaConverterErrorEventHandler newErrorHandler = OnMediaConverterErrorEvent;
+                MediaConverterErrorEventHandler currentErrorHandler = OnMediaConverterErrorEvent;
                 do
                 {
-                    oldErrorHandler = newErrorHandler;
-                    MediaConverterErrorEventHandler tempErrorHandler = (MediaConverterErrorEventHandler)System.Delegate.Combine(oldErrorHandler, value);
-                    newErrorHandler = System.Threading.Interlocked.CompareExchange<MediaConverterErrorEventHandler>(ref OnMediaConverterErrorEvent, tempErrorHandler, oldErrorHandler);
-                } while (newErrorHandler != oldErrorHandler);
+                    oldErrorHandler = currentErrorHandler;
+                    MediaConverterErrorEventHandler updatedErrorHandler = (MediaConverterErrorEventHandler)System.Delegate.Combine(oldErrorHandler, value);
+                    currentErrorHandler = System.Threading.Interlocked.CompareExchange<MediaConverterErrorEventHandler>(ref OnMediaConverterErrorEvent, updatedErrorHandler, oldErrorHandler);
+                } while (currentErrorHandler != oldErrorHandler);
             }
             remove
             {
                 MediaConverterErrorEventHandler oldErrorHandler;
-                MediaConverterErrorEventHandler newErrorHandler = OnMediaConverterErrorEvent;
+                MediaConverterErrorEventHandler currentErrorHandler = OnMediaConverterErrorEvent;
                 do
                 {
-                    oldErrorHandler = newErrorHandler;
-                    MediaConverterErrorEventHandler tempErrorHandler = (MediaConverterErrorEventHandler)System.Delegate.Remove(oldErrorHandler, value);
-                    newErrorHandler = System.Threading.Interlocked.CompareExchange<MediaConverterErrorEventHandler>(ref OnMediaConverterErrorEvent, tempErrorHandler, oldErrorHandler);
-                } while (newErrorHandler != oldErrorHandler);
+                    oldErrorHandler = currentErrorHandler;
+                    MediaConverterErrorEventHandler updatedErrorHandler = (MediaConverterErrorEventHandler)System.Delegate.Remove(oldErrorHandler, value);
+                    currentErrorHandler = System.Threading.Interlocked.CompareExchange<MediaConverterErrorEventHandler>(ref OnMediaConverterErrorEvent, updatedErrorHandler, oldErrorHandler);
+                } while (currentErrorHandler != oldErrorHandler);
             }
         }
     
