@@ -145,7 +145,7 @@ namespace FentaRen
         #endregion ... member variables ...
 
 
-        #region ... codecs and containers ...
+        #region ... cut player ...
         private void btnPlayerCut_Click(Object sender, RoutedEventArgs e)
         {
             // Cutting needs media already loaded in the preview.
@@ -168,7 +168,7 @@ namespace FentaRen
 
             SwitchToCutPlayer();
         }
-        #endregion ... codecs and containers ...
+        #endregion ... cut player ...
 
         #region ... Edit Playlist ...
 
@@ -551,17 +551,17 @@ namespace FentaRen
                     return;
 
                 // The main movie is the longest title that has chapters.
-                long lLastOne = 0;
+                long lLongest = 0;
                 int iMainMovie = 0;
                 for (int i = 0; i < count; i++)
                 {
-                    VideoDVDListItem objName = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListItem>)[i];
-                    if (objName.iNumberOfChapters <= 0)
+                    VideoDVDListItem objItem = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListItem>)[i];
+                    if (objItem.iNumberOfChapters <= 0)
                         continue;
                     // Using < rather than <= lets a later title of equal length win.
-                    if (objName.lDuration < lLastOne)
+                    if (objItem.lDuration < lLongest)
                         continue;
-                    lLastOne = objName.lDuration;
+                    lLongest = objItem.lDuration;
                     iMainMovie = i;
                 }
 
@@ -591,13 +591,11 @@ namespace FentaRen
                 // decides which is shown.
                 if (bChapterToggle)
                 {
-                    VideoDVDListItem objChapter = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListItem>)[iMainMovie];
-                    objChapter.TitleNode = "+";
+                    objTitle.TitleNode = "+";
                 }
                 else
                 {
-                    VideoDVDListItem objChapter = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListItem>)[iMainMovie];
-                    objChapter.TitleNode = "-";
+                    objTitle.TitleNode = "-";
                 }
             }
         }
@@ -652,13 +650,11 @@ namespace FentaRen
             }
             if (bChapterToggle)
             {
-                VideoDVDListItem objChapter = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListItem>)[iSelected];
-                objChapter.TitleNode = "+";
+                objItem.TitleNode = "+";
             }
             else
             {
-                VideoDVDListItem objChapter = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListItem>)[iSelected];
-                objChapter.TitleNode = "-";
+                objItem.TitleNode = "-";
             }
         }
 
@@ -1024,8 +1020,7 @@ namespace FentaRen
             // create XML Document
             XmlDocument xmlDocument = new XmlDocument();
             xmlDocument.XmlResolver = null;
-            string sProfilePath = stdProfilePath;
-            xmlDocument.Load(sProfilePath);
+            xmlDocument.Load(stdProfilePath);
             XmlElement currElem = xmlDocument.DocumentElement;
 
             XmlNode xmlNode = currElem.SelectSingleNode("m_CmFile/m_CmAudio/vEncoders");
@@ -1097,9 +1092,8 @@ namespace FentaRen
             // create XML Document
             XmlDocument xmlDocument = new XmlDocument();
             xmlDocument.XmlResolver = null;
-            string sProfilePath = stdProfilePath;
 
-            xmlDocument.Load(sProfilePath);
+            xmlDocument.Load(stdProfilePath);
             XmlElement currElem = xmlDocument.DocumentElement;
 
             XmlNode xmlNode = currElem.SelectSingleNode("m_CmFile/m_CmVideo/vEncoders");
@@ -1111,20 +1105,20 @@ namespace FentaRen
             xmlNode.SelectSingleNode("iBitrate/@value").Value = iBitrate.ToString();
 
             // Setting screensize
-            string dVal = comboScreensize.Text;
+            string sScreensize = comboScreensize.Text;
             // The first space-separated token is the width and the last is the height: "1280 x
             // 720" gives width 1280, height 720. Tokens that are not integers throw
             // FormatException, and that exception is not caught here.
-            if (dVal.Length > 3)
+            if (sScreensize.Length > 3)
             {
-                if (dVal.IndexOf(" ") > 0)
+                if (sScreensize.IndexOf(" ") > 0)
                 {
-                    string sTemp = dVal.Remove(dVal.IndexOf(" "));
-                    int iTempA = System.Convert.ToInt32(sTemp, 10);
-                    string sTempB = dVal.Remove(0, dVal.LastIndexOf(" ") + 1);
-                    int iTempB = System.Convert.ToInt32(sTempB, 10);
-                    xmlNode.SelectSingleNode("iResize_height/@value").Value = iTempB.ToString();
-                    xmlNode.SelectSingleNode("iResize_width/@value").Value = iTempA.ToString();
+                    string sWidth = sScreensize.Remove(sScreensize.IndexOf(" "));
+                    int iWidth = System.Convert.ToInt32(sWidth, 10);
+                    string sHeight = sScreensize.Remove(0, sScreensize.LastIndexOf(" ") + 1);
+                    int iHeight = System.Convert.ToInt32(sHeight, 10);
+                    xmlNode.SelectSingleNode("iResize_height/@value").Value = iHeight.ToString();
+                    xmlNode.SelectSingleNode("iResize_width/@value").Value = iWidth.ToString();
                 }
             }
 
@@ -1133,9 +1127,9 @@ namespace FentaRen
             XmlNode xmlFramerate = currElem.SelectSingleNode("m_CmFile/dFrameRate/@value");
             if (xmlFramerate != null)
             {
-                string dValSub = comboFramerate.Text;
+                string sFramerate = comboFramerate.Text;
                 // Comma decimals are changed to dots: "29,97" is stored as "29.97".
-                xmlFramerate.Value = dValSub.Replace(",",".");
+                xmlFramerate.Value = sFramerate.Replace(",",".");
 
                 string sFrame = string.Format("{0:F3}", dFramerate);
                 sFrame += " fps";
@@ -1246,13 +1240,12 @@ namespace FentaRen
                 // The combo text must be a plain integer. Index 0 leaves the profile's splitting
                 // values untouched.
                 int iVal = Convert.ToInt32(comboSplitSize.Text, 10);
-                iVal = (int)(((double)iVal) * 0.7);
+                iVal = (int)(iVal * 0.7);
 
-                int iSize = iVal;
                 XmlNode xmlSplitsize = currElem.SelectSingleNode("m_CmFile/llSplittingSize/@value");
                 if (xmlSplitsize != null)
                 {
-                    xmlSplitsize.Value = iSize.ToString();
+                    xmlSplitsize.Value = iVal.ToString();
                 }
                 XmlNode xmlSplitChanged = currElem.SelectSingleNode("m_CmFile/llSplittingSize/@hrChangeable");
                 if (xmlSplitChanged != null)
@@ -1442,7 +1435,7 @@ namespace FentaRen
         #endregion ... File Converting ...
 
 
-        #region ... DVD Converting ...
+        #region ... Converting ...
 
         private void btnDefaultSettings_Click(object sender, RoutedEventArgs e)
         {
@@ -1501,8 +1494,7 @@ namespace FentaRen
                 cEncoder.AddFile(this, objItem.FileLink, objItem.FileName, TextboxConvertPath.Text, g_sExtension, g_sProfile, -1, 0, -1, objItem.dCutStartPosition, objItem.dCutStopPosition, objItem.MetaTitle, objItem.MetaArtist, objItem.MetaAlbum, objItem.MetaComment);
                 txtConvertFile.Text = sName;
                 txtConvertFormat.Text = g_sExtension.ToUpper();
-                string sAudio = combo_AudioBitrate.Text;
-                txtConvertSettings.Text = string.Format("{0} {1}", TranslationManager.Instance.GetString("IDS_DLG_LU_DETAILS_BITRATE"), sAudio);
+                txtConvertSettings.Text = string.Format("{0} {1}", TranslationManager.Instance.GetString("IDS_DLG_LU_DETAILS_BITRATE"), combo_AudioBitrate.Text);
                 // Counted before Run so that OnConvertProgress sees the current item as number
                 // iSelectedCur.
                 iSelectedCur++;
@@ -1576,10 +1568,10 @@ namespace FentaRen
                 VideoDVDListItem objItem = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListItem>)[iCurConvertIndex];
 
                 // get datas from dvd-code
-                FileInfo m_fList = new FileInfo(objItem.FileLink);
+                FileInfo fiTitleFile = new FileInfo(objItem.FileLink);
                 // A title whose IFO file is gone is skipped: OnConvertStop moves on to the next
                 // checked title, or to the finishing branch.
-                if (!m_fList.Exists)
+                if (!fiTitleFile.Exists)
                 {
                     OnConvertStop();
                     return;
@@ -1615,8 +1607,7 @@ namespace FentaRen
                 cEncoder.AddVideoDVD(this, objItem.FileLink, objItem.iTitle, TextboxConvertPath.Text, dStart, dStop, iAudio, iSubpicture, objItem.FileName, g_sExtension, g_sProfile, objItem.dCutStartPosition, objItem.dCutStopPosition);
                 txtConvertFile.Text = objItem.FileName;
                 txtConvertFormat.Text = g_sExtension.ToUpper();
-                string sAudio = combo_AudioBitrate.Text;
-                txtConvertSettings.Text = string.Format("{0} {1}", TranslationManager.Instance.GetString("IDS_DLG_LU_DETAILS_BITRATE"), sAudio);
+                txtConvertSettings.Text = string.Format("{0} {1}", TranslationManager.Instance.GetString("IDS_DLG_LU_DETAILS_BITRATE"), combo_AudioBitrate.Text);
                 iSelectedCur++;
 
                 try
@@ -1698,8 +1689,8 @@ namespace FentaRen
             // 1) * 100 + 50 = 150 of 300.
             progConvertAll.Value = (iSelectedCur - 1) * 100 + iProgressValue;
             // Dividing by the item count turns units back into an overall percent. 150 / 3 = 50 %.
-            int iPos = (int)(progConvertAll.Value / iSelectedAll);
-            txtConvertAll.Text = iPos + " %";
+            int iPercent = (int)(progConvertAll.Value / iSelectedAll);
+            txtConvertAll.Text = iPercent + " %";
 
             // calculate remaining time
                 dtConCurTime = DateTime.Now;
@@ -1747,7 +1738,7 @@ namespace FentaRen
                 this.ConvertDVDList();
         }
 
-        #endregion ... DVD Converting ...
+        #endregion ... Converting ...
 
 
         #region .. done buttons ..
@@ -1803,7 +1794,7 @@ namespace FentaRen
             grid_Download.Visibility = System.Windows.Visibility.Visible;
         }
 
-        #region .. new video ..
+        #region .. advanced settings ..
         private void btnShowCalculator_Click(object sender, RoutedEventArgs e)
         {
             if (comboCalculate.SelectedIndex == 0)
@@ -1851,9 +1842,9 @@ namespace FentaRen
             // minute, and / 1024 gives MB per minute, multiplied by the minutes on calcTimeSlider.
             // For 1000 + 128 kbit/s over 90 minutes: 1128 / 8 * 60 / 1024 ≈ 8.26 MB/min, times 90
             // ≈ 743 MB.
-            calcFilesizeSlider.Minimum = (int)(dMin * (int)iDuration);
-            calcFilesizeSlider.Maximum = (int)(dMax * (int)iDuration);
-            calcFilesizeSlider.Value = (int)(dVal * (int)iDuration);
+            calcFilesizeSlider.Minimum = (int)(dMin * iDuration);
+            calcFilesizeSlider.Maximum = (int)(dMax * iDuration);
+            calcFilesizeSlider.Value = (int)(dVal * iDuration);
 
             border_Calculator.Visibility = System.Windows.Visibility.Visible;
             grid_AdvancedMain.Opacity = 0.1;
@@ -1945,7 +1936,7 @@ namespace FentaRen
                 comboFramerate.IsEnabled = true;
             }
         }
-        #endregion ... new video ...
+        #endregion ... advanced settings ...
 
         #region .. calculator ..
         private void btnCalculateCancel_Click(object sender, RoutedEventArgs e)
@@ -2032,9 +2023,9 @@ namespace FentaRen
                 // The inverse of the size formula: MB / minutes / 60 * 8 * 1024 minus the audio
                 // rate. 743 MB over 90 minutes with 128 kbit/s audio gives about 999 kbit/s of
                 // video.
-                double dFilesize = calcFilesizeSlider.Value / (float)iDuration / 60.0f * 8.0f * 1024.0f - iAudioBitrate;
+                double dBitrate = calcFilesizeSlider.Value / (float)iDuration / 60.0f * 8.0f * 1024.0f - iAudioBitrate;
 
-                calcBitrateSlider.Value = (int)dFilesize;
+                calcBitrateSlider.Value = (int)dBitrate;
             }
             else
             {
@@ -2047,9 +2038,9 @@ namespace FentaRen
 
                 // Each bound uses the same MB-per-minute formula as btnShowCalculator_Click, so
                 // the size slider's range follows the bitrate slider's range.
-                calcFilesizeSlider.Minimum = (int)(dMin * (int)iDuration);
-                calcFilesizeSlider.Maximum = (int)(dMax * (int)iDuration);
-                calcFilesizeSlider.Value = (int)(dVal * (int)iDuration);
+                calcFilesizeSlider.Minimum = (int)(dMin * iDuration);
+                calcFilesizeSlider.Maximum = (int)(dMax * iDuration);
+                calcFilesizeSlider.Value = (int)(dVal * iDuration);
             }
         }
         //--- end functions for the bitrate calculator
@@ -2205,9 +2196,9 @@ namespace FentaRen
 
                 if (m_dDuration > 0)
                 {
-                    string sSub = new System.TimeSpan(0, 0, (int)m_dDuration).ToString();
-                    tbDurationTime.Text = sSub;
-                    txt_QuickSettingsDuration.Text = sSub;
+                    string sDuration = new System.TimeSpan(0, 0, (int)m_dDuration).ToString();
+                    tbDurationTime.Text = sDuration;
+                    txt_QuickSettingsDuration.Text = sDuration;
                 }
                 else
                 {
@@ -2218,9 +2209,9 @@ namespace FentaRen
             {
                 // This branch is reached only when start and stop are both 0, which means the
                 // item's length was 0.
-                string sVal = new System.TimeSpan(0, 0, (int)dDuration).ToString();
-                tbDurationTime.Text = sVal;
-                txt_QuickSettingsDuration.Text = sVal;
+                string sDuration = new System.TimeSpan(0, 0, (int)dDuration).ToString();
+                tbDurationTime.Text = sDuration;
+                txt_QuickSettingsDuration.Text = sDuration;
             }
         }
         #endregion ... setting start and stop times and values..
