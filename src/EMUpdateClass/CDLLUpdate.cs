@@ -84,12 +84,11 @@ namespace EMUpdateClass
             if (sCurrentDllVersion == null)
                 return false;
 
-            string newversion = sCurrentDllVersion;
             int iCurMajorVersion = 0;
             int iCurMinorVersion = 0;
             int iCurYearVersion = 0;
             int iCurDateVersion = 0;
-            ConvertVersionToInt(newversion, out iCurMajorVersion, out iCurMinorVersion, out iCurYearVersion, out iCurDateVersion);
+            ConvertVersionToInt(sCurrentDllVersion, out iCurMajorVersion, out iCurMinorVersion, out iCurYearVersion, out iCurDateVersion);
 
             // read ini
             StreamReader rd = new StreamReader(sUpdateIniPath);
@@ -102,8 +101,7 @@ namespace EMUpdateClass
             {
                 string sLine = rd.ReadLine();
  
-                string sUpdateList = sUpdateIniID;
-                if(sLine.Contains(sUpdateList))
+                if(sLine.Contains(sUpdateIniID))
                 {
                     string sList = sLine.Remove(0, sLine.IndexOf(";")+1);
                     m_sServerDllVersion = sList.Remove(sList.IndexOf(";"));

@@ -95,7 +95,7 @@ namespace FentaRen
             //***************************************
             // get Producs information
             //***************************************
-            AssemblyTitleAttribute productAttrib;
+            AssemblyTitleAttribute titleAttrib;
             AssemblyProductAttribute fullProductAttrib;
             AssemblyCompanyAttribute companyAttrib;
 
@@ -103,8 +103,8 @@ namespace FentaRen
             // returns null for a missing one, and reading its property then throws.
             Assembly asm = Assembly.GetExecutingAssembly();
 
-            productAttrib = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(asm, typeof(AssemblyTitleAttribute));
-            m_sProductName = productAttrib.Title;
+            titleAttrib = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(asm, typeof(AssemblyTitleAttribute));
+            m_sProductName = titleAttrib.Title;
 
             fullProductAttrib = (AssemblyProductAttribute)Attribute.GetCustomAttribute(asm, typeof(AssemblyProductAttribute));
             m_sFullProductTitle = fullProductAttrib.Product;

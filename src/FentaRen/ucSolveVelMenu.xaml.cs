@@ -60,16 +60,16 @@ namespace FentaRen
                 Control control = (Control)sender;
                 Point pointRelToScrollViwer = control.TranslatePoint(new Point(0, 0), this.scrollViewer);
                 double x = pointRelToScrollViwer.X;
-                double move = x + control.ActualWidth;
+                double right = x + control.ActualWidth;
                 // An item that begins left of the view is aligned to the left edge, even if it is
                 // wider than the viewer.
                 if (x < 0)
                 {
                     scrollViewer.ScrollToHorizontalOffset(scrollViewer.HorizontalOffset + x);
                 }
-                else if (move > scrollViewer.ActualWidth)
+                else if (right > scrollViewer.ActualWidth)
                 {
-                    scrollViewer.ScrollToHorizontalOffset(scrollViewer.HorizontalOffset + (move - scrollViewer.ActualWidth));
+                    scrollViewer.ScrollToHorizontalOffset(scrollViewer.HorizontalOffset + (right - scrollViewer.ActualWidth));
                 }
             }
             else

@@ -33,10 +33,10 @@ namespace FentaRen
             InitializeComponent();
 
             // read assembly title
-            AssemblyTitleAttribute productAttribute =
+            AssemblyTitleAttribute titleAttribute =
                   (AssemblyTitleAttribute)AssemblyTitleAttribute.GetCustomAttribute(
                       Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
-            m_sProductName = productAttribute.Title;
+            m_sProductName = titleAttribute.Title;
 
 
             // read assembly full product name
@@ -168,21 +168,21 @@ namespace FentaRen
 
                 progressBar_UpdateDownloadProgress.Value = e.ProgressPercentage;
 
-                long nMbToDo = e.TotalBytesToReceive - e.BytesReceived;
+                long nBytesToDo = e.TotalBytesToReceive - e.BytesReceived;
                 txtBlock_UpdateDownloadDone.Text = String.Format("{0:0.#} / {1:0.#} MB",
                     BytesToMb(e.BytesReceived), BytesToMb(e.TotalBytesToReceive));
 
                 txtBlock_UpdateDownloadToDo.Text = String.Format("{0:0.#} / {1:0.#} MB",
-                    BytesToMb(nMbToDo), BytesToMb(e.TotalBytesToReceive));
+                    BytesToMb(nBytesToDo), BytesToMb(e.TotalBytesToReceive));
 
                 double bytesPerms = e.BytesReceived / span.TotalMilliseconds;
                 if (bytesPerms > 0)
                 {
-                    double dMsToDo = nMbToDo / bytesPerms;
+                    double dMsToDo = nBytesToDo / bytesPerms;
 
-                    TimeSpan elapsedSpan = TimeSpan.FromMilliseconds(dMsToDo);
+                    TimeSpan remainingSpan = TimeSpan.FromMilliseconds(dMsToDo);
                     txtBlock_UpdateDownloadTimeRemaining.Text = String.Format("{0:0}:{1:00}",
-                        Math.Floor(elapsedSpan.TotalMinutes), elapsedSpan.Seconds);
+                        Math.Floor(remainingSpan.TotalMinutes), remainingSpan.Seconds);
                 }
             }
             else
@@ -191,9 +191,9 @@ namespace FentaRen
             }
         }
 
-        private double BytesToMb(long p)
+        private double BytesToMb(long nBytes)
         {
-            double tmp = p / 1024.0;
+            double tmp = nBytes / 1024.0;
             tmp /= 1024.0;
             return tmp;
         }
