@@ -1072,7 +1072,9 @@ namespace FentaRen
                 serialize();
             }
 
-            AshInet2Api.ainet_Shutdown(Handle);
+            var Safety = new WindowInteropHelper(this);
+            IntPtr MainHandle = Safety.Handle;
+            AshInet2Api.ainet_Shutdown(MainHandle);
         }
 
         private void button_QuitDuringConversion_No_Click(object sender, RoutedEventArgs e)
